@@ -663,7 +663,8 @@ namespace ZENLEREX.Client.Dev
 					DownRowButtonOperation();
 					break;
 				case "SysHelpButton"://系统帮助
-					SendKeys.Send("{F1}");
+					// Mono's SendKeys delivers {F1} as the P key, so F1 goes straight to the form's key handling.
+					base.OnKeyDown(new KeyEventArgs(Keys.F1));
 					break;
 				case "ExitButton"://退出
 					base.Close();
