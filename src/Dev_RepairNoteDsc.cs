@@ -62,6 +62,9 @@ namespace ZENLEREX.Client.Dev
 			{
 				planDetailTable = resultDataSet.Tables["Dev_RepairPlanDetail"];
 				PlanGrid.DataSource = resultDataSet.Tables["ReturnTable"];
+				string[] captions = {"检修计划", "计划名称", "公司", "设备编码"};
+				for(int i = 0; i < captions.Length; i++)
+					PlanGrid.Columns[i].HeaderText = captions[i];
 			}
 			else
 				MessageWindow.Show(resultDataSet.Tables["Exception"].Rows[0]["Message"].ToString().Trim(),StaticVariable.MessageBoxTitle,MessageBoxButtons.OK,MessageBoxIcon.Error);
