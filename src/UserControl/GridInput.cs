@@ -51,6 +51,7 @@ namespace ZENLEREX.Win.UserControl
 		{
 			gridData.Dock = DockStyle.Fill;
 			gridData.CellEndEdit += new DataGridViewCellEventHandler(gridData_CellEndEdit);
+			gridData.RowsRemoved += new DataGridViewRowsRemovedEventHandler(gridData_RowsRemoved);
 			sumLabel.Dock = DockStyle.Bottom;
 			this.Controls.Add(gridData);
 			this.Controls.Add(sumLabel);
@@ -158,6 +159,12 @@ namespace ZENLEREX.Win.UserControl
 				sumText += "    " + gridData.Columns[columnName].HeaderText + ": " + sum.ToString();
 			}
 			sumLabel.Text = sumText;
+		}
+		//删除明细行后重新合计(释放表格时除外)
+		private void gridData_RowsRemoved(object sender, DataGridViewRowsRemovedEventArgs e)
+		{
+			if(!Disposing)
+				SumOperation();
 		}
 		private void gridData_CellEndEdit(object sender, DataGridViewCellEventArgs e)
 		{
