@@ -277,10 +277,12 @@ namespace ZENLEREX.Client.Dev.Tests
 			Assert.Null(((GridInput)form.FindControl("gridRepairNote"))[0, "TotalMoney"]);
 			TypeCell(1, "MaterialCode", "M002");
 			TypeCell(1, "ReplaceQuantity", "2");
+			((DataGridView)form.FindControl("gridRepairNote").Controls[0]).Rows.RemoveAt(0);
+			Assert.Contains("更换数量: 2    金额: 6.40", SumText());
 			Type("DevCode", "SB-001");
 			Click("SaveButton");
 			Open("admin");
-			Assert.Equal("6.40", ((GridInput)form.FindControl("gridRepairNote"))[1, "TotalMoney"]);
+			Assert.Equal("6.40", ((GridInput)form.FindControl("gridRepairNote"))[0, "TotalMoney"]);
 		}
 		[Fact]
 		public void OperatorWithoutRightIsRefused()
