@@ -1,9 +1,8 @@
 // 应用服务器的替身(stand-in)。
 // 真实的应用服务器是在 ERP 数据库上执行各项操作的 Web 服务,此处无法获得。
 // 本类按请求数据集中的操作代码,在数据文件(DataSet XML,路径见 App.config)上完成同样的操作,
-// 修改后写回数据文件;成功时结果在表 ReturnTable 中,失败时结果的第一张表为 Exception(列 Message)。
+// 修改后写回数据文件;成功时结果在表 ReturnTable 中(单据查询为主表和明细表),失败时结果的第一张表为 Exception(列 Message)。
 using System;
-using System.Collections;
 using System.Data;
 
 namespace ZENLEREX.Win.Common

@@ -6,8 +6,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
-using ZENLEREX.Client.Dev;
-using ZENLEREX.Win.Common;
 using ZENLEREX.Win.UserControl;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
