@@ -541,20 +541,21 @@ namespace ZENLEREX.Client.Dev
 			{
 				//定义Grid对象
 				GridInput girRepairNote = (GridInput)base.FindControl(GridInputName);
-				// ReferenceDataOperation is set while the returned table is renamed to the main
-				// table name, so the bill can bind it as its own data.
+				// ReferenceDataOperation stays set until the returned data, its first table renamed
+				// to the main table name, has been bound to the bill.
 				girRepairNote.ReferenceDataOperation = true;
 				//将引用模块传回的数据集赋给单据
 				dscFrm.SelectData.Tables[0].TableName = base.MainTableName;
-				girRepairNote.ReferenceDataOperation = false;
                 // The true argument marks the data as referenced rather than loaded from a stored
                 // note.
                 base.BillBrowseData(dscFrm.SelectData,true);
+				girRepairNote.ReferenceDataOperation = false;
 				//根据引用数据修改输入控件状态
 				UptateInputControlStateData();
 				// Totals are recalculated after the grid has been filled with the referenced rows.
 				girRepairNote.SumOperation();
 			}
+			dscFrm.Dispose();
 		}
 		private void UptateInputControlStateData()
 		{
