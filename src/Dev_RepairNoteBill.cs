@@ -365,24 +365,24 @@ namespace ZENLEREX.Client.Dev
                 return;
             // An end time equal to the start time is accepted. Only an end time strictly earlier
             // than the start time is rejected.
-            if (DateTime.Parse(base.FindControl("RepairTimeEnd").Text.ToString().Trim())
+            if (DateTime.Parse(base.FindControl("RepairTimeEnd").Text.Trim())
                 <
-                DateTime.Parse(base.FindControl("RepairTimeBegin").Text.ToString().Trim()))
+                DateTime.Parse(base.FindControl("RepairTimeBegin").Text.Trim()))
             {
                 MessageWindow.Show("\"完工时间\"不能小于\"开工时间\"！", StaticVariable.MessageBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 base.FindControl("RepairTimeEnd").Focus();
-                SendKeys.Send(' '.ToString());
+                SendKeys.Send(" ");
                 return;
             }
 
             InputCheckBox repairOverFlag = (InputCheckBox)base.FindControl("RepairOverFlag");
             // Only work hours whose text is exactly "0" are rejected, and only when the repair is
             // marked finished. An unfinished repair may keep zero hours.
-            if (repairOverFlag.Checked && base.FindControl("RepairManHaur").Text.ToString().Trim() == "0")
+            if (repairOverFlag.Checked && base.FindControl("RepairManHaur").Text.Trim() == "0")
             {
                 MessageWindow.Show("检修完成,\"实际工时\"不能为空！", StaticVariable.MessageBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 base.FindControl("RepairManHaur").Focus();
-                SendKeys.Send(' '.ToString());
+                SendKeys.Send(" ");
                 return;
             }
 
@@ -495,7 +495,7 @@ namespace ZENLEREX.Client.Dev
 				{
 					//设置审核人、审核日期框
 					base.FindControl(base.CheckObjectCode).Text = StaticVariable.OperationUserCode;
-					base.FindControl("CheckerName").Text = StaticVariable.OperationUserName.ToString();
+					base.FindControl("CheckerName").Text = StaticVariable.OperationUserName;
 					base.FindControl("CheckDate").Text = StaticVariable.NewDateTime.ToString();
 					ToolStateData();		//设置审核后功能按钮状态
 				}
@@ -533,7 +533,7 @@ namespace ZENLEREX.Client.Dev
 		private void QuoteButtonOperation()
 		{
 			//引用模块的弹出窗口(模块中可按条件引用)
-			Dev_RepairNoteDsc dscFrm = new Client.Dev.Dev_RepairNoteDsc();
+			Dev_RepairNoteDsc dscFrm = new Dev_RepairNoteDsc();
 			dscFrm.ShowDialog();
 			// A null SelectData means the dialog was closed without choosing anything, and the
 			// form is left unchanged.
@@ -560,16 +560,15 @@ namespace ZENLEREX.Client.Dev
 		private void UptateInputControlStateData()
 		{
 			//根据值控制录入框Enabled状态
-			GridInput girSalesBill = (GridInput)FindControl(GridInputName);
 			// A note taken from a repair plan keeps the plan's company, so CompanyID is locked
 			// while RepairPlanCode holds a value other than "" or "null".
-			if( ((MyInputText)base.FindControl("RepairPlanCode")).Text != ""  &&  ((MyInputText)base.FindControl("RepairPlanCode")).Text != "null" )
+			if( base.FindControl("RepairPlanCode").Text != ""  &&  base.FindControl("RepairPlanCode").Text != "null" )
 			{
-                ((InputComboBox)base.FindControl("CompanyID")).Enabled = false;
+                base.FindControl("CompanyID").Enabled = false;
             }
 			else
 			{
-				((InputComboBox)base.FindControl("CompanyID")).Enabled = true;
+				base.FindControl("CompanyID").Enabled = true;
 			}
 		}
 		private void HeadRowButtonOperation()
@@ -827,7 +826,7 @@ namespace ZENLEREX.Client.Dev
             //RepairPlanCode
             saveRow = resultData.NewRow();
             saveRow["Name"] = "RepairPlanCode";
-            saveRow["Value"] = base.FindControl("RepairPlanCode").Text.ToString().Trim();
+            saveRow["Value"] = base.FindControl("RepairPlanCode").Text.Trim();
             saveRow["FieldName"] = "RepairPlanCode";
             saveRow["DataType"] = "0";
             saveRow["QueryConnectionType"] = "0";
@@ -835,7 +834,7 @@ namespace ZENLEREX.Client.Dev
             //DevCode
             saveRow = resultData.NewRow();
             saveRow["Name"] = "DevCode";
-            saveRow["Value"] = base.FindControl("DevCode").Text.ToString().Trim();
+            saveRow["Value"] = base.FindControl("DevCode").Text.Trim();
             saveRow["FieldName"] = "DevCode";
             saveRow["DataType"] = "0";
             saveRow["QueryConnectionType"] = "0";
