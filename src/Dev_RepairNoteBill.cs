@@ -454,7 +454,7 @@ namespace ZENLEREX.Client.Dev
 				// Setting the state to 1 raises OperationStateChange before the company lock is
 				// reapplied.
 				base.OperationState = 1;
-				UptateInputControlStateData();
+				UpdateInputControlStateData();
 			}
 		}
 		//放弃
@@ -551,13 +551,13 @@ namespace ZENLEREX.Client.Dev
                 base.BillBrowseData(dscFrm.SelectData,true);
 				girRepairNote.ReferenceDataOperation = false;
 				//根据引用数据修改输入控件状态
-				UptateInputControlStateData();
+				UpdateInputControlStateData();
 				// Totals are recalculated after the grid has been filled with the referenced rows.
 				girRepairNote.SumOperation();
 			}
 			dscFrm.Dispose();
 		}
-		private void UptateInputControlStateData()
+		private void UpdateInputControlStateData()
 		{
 			//根据值控制录入框Enabled状态
 			// A note taken from a repair plan keeps the plan's company, so CompanyID is locked
@@ -630,7 +630,7 @@ namespace ZENLEREX.Client.Dev
                     // Setting the state to 0 raises OperationStateChange, which fetches a new bill
                     // code before the company lock is set.
                     base.OperationState = 0;
-				    UptateInputControlStateData();
+				    UpdateInputControlStateData();
 					break;
 				case "UpdateButton"://修改
 					UpdateButtonOperation();
@@ -817,44 +817,44 @@ namespace ZENLEREX.Client.Dev
             // The condition table uses the Name, Value, FieldName, DataType and
             // QueryConnectionType columns, and has one row each for the plan code and the device
             // code.
-            DataTable resultData = new DataTable("QueryCondition");
-            resultData.Columns.Add("Name");
-            resultData.Columns.Add("Value");
-            resultData.Columns.Add("FieldName");
-            resultData.Columns.Add("DataType");
-            resultData.Columns.Add("QueryConnectionType");
+            DataTable queryConditionDataTable = new DataTable("QueryCondition");
+            queryConditionDataTable.Columns.Add("Name");
+            queryConditionDataTable.Columns.Add("Value");
+            queryConditionDataTable.Columns.Add("FieldName");
+            queryConditionDataTable.Columns.Add("DataType");
+            queryConditionDataTable.Columns.Add("QueryConnectionType");
             //RepairPlanCode
-            saveRow = resultData.NewRow();
+            saveRow = queryConditionDataTable.NewRow();
             saveRow["Name"] = "RepairPlanCode";
             saveRow["Value"] = base.FindControl("RepairPlanCode").Text.Trim();
             saveRow["FieldName"] = "RepairPlanCode";
             saveRow["DataType"] = "0";
             saveRow["QueryConnectionType"] = "0";
-            resultData.Rows.Add(saveRow);
+            queryConditionDataTable.Rows.Add(saveRow);
             //DevCode
-            saveRow = resultData.NewRow();
+            saveRow = queryConditionDataTable.NewRow();
             saveRow["Name"] = "DevCode";
             saveRow["Value"] = base.FindControl("DevCode").Text.Trim();
             saveRow["FieldName"] = "DevCode";
             saveRow["DataType"] = "0";
             saveRow["QueryConnectionType"] = "0";
-            resultData.Rows.Add(saveRow);
+            queryConditionDataTable.Rows.Add(saveRow);
 
 
 
             //===========================================
             //准备数据，由webservice执行sql返回合法性信息
             AccessDataSet t_AccessDataSet = new AccessDataSet();
-            DataSet dataset1 = t_AccessDataSet.CreatInDataSet("Dev_RepairNote_RepairOver");
-            dataset1.Tables.Add(resultData);
-            DataSet costDataSet;
+            DataSet inDataSet = t_AccessDataSet.CreatInDataSet("Dev_RepairNote_RepairOver");
+            inDataSet.Tables.Add(queryConditionDataTable);
+            DataSet resultDataSet;
             //==========================================
             //调用webservice
-            if (StaticVariable.sZENLEREXWebService.Execute(dataset1, out costDataSet))  //没有异常
+            if (StaticVariable.sZENLEREXWebService.Execute(inDataSet, out resultDataSet))  //没有异常
             {
                 // Any returned row means the plan is already finished for this device, and the
                 // caller cancels the save.
-                if (costDataSet.Tables["ReturnTable"].Rows.Count > 0)
+                if (resultDataSet.Tables["ReturnTable"].Rows.Count > 0)
                 {
                     MessageWindow.Show("本检修计划已检修完成,不能再做检修记录！", StaticVariable.MessageBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return true;
@@ -864,7 +864,7 @@ namespace ZENLEREX.Client.Dev
             }
             else            //有异常
             {
-                MessageWindow.Show(costDataSet.Tables["Exception"].Rows[0]["Message"].ToString().Trim(), StaticVariable.MessageBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageWindow.Show(resultDataSet.Tables["Exception"].Rows[0]["Message"].ToString().Trim(), StaticVariable.MessageBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
         }
